@@ -1,0 +1,7 @@
+namespace ZenviNo
+{
+    public enum DataType
+    {
+        HImage
+    }
+}

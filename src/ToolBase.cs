@@ -1,0 +1,17 @@
+using System;
+
+namespace ZenviNo
+{
+    [Serializable]
+    public abstract class ToolBase
+    {
+        internal Cthread job;
+
+        public abstract bool ExeModule();
+
+        public Cthread GetJoeName()
+        {
+            return job;
+        }
+    }
+}
