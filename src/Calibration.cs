@@ -230,10 +230,7 @@ namespace ZenviNo
                         {
                             ImagePathArray.Add(files[i]);
                             int index = UI_Calibrationl.Instance.dataGridView1.Rows.Add();
-                            // The number shown is the position among all files in the folder, not
-                            // the image key. It can differ from the key used in D_images when
-                            // non-image files are present.
-                            UI_Calibrationl.Instance.dataGridView1.Rows[index].Cells[0].Value = i + 1;
+                            UI_Calibrationl.Instance.dataGridView1.Rows[index].Cells[0].Value = ImagePathArray.Count;
                             UI_Calibrationl.Instance.dataGridView1.Rows[index].Cells[1].Value = fi.Name;
                         }
                     }
