@@ -168,8 +168,8 @@ namespace ZenviNo
                 resultKappa = camPar[2];
                 resultCx = camPar[5];
                 resultCy = camPar[6];
-                resultImageH = camPar[7];
-                resultImageW = camPar[8];
+                resultImageH = camPar[8];
+                resultImageW = camPar[7];
                 // The stored values stay in metres. The display converts them back to µm and mm,
                 // e.g. 2.2e-6 × 1e6 shows as 2.2.
                 UI_Calibrationl.Instance.cTextBox15.TextStr = Math.Round(resultPixelW * 1000000, 4).ToString();

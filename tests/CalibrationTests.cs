@@ -74,4 +74,18 @@ public class CalibrationTests
         Assert.Empty(tool.D_images);
         Assert.Empty(form.dataGridView1.Rows);
     }
+
+    [Fact]
+    public void CalibrateComputesTheCameraAndPoseOrWarnsAboutMissingMarks()
+    {
+        Load("plate.png");
+        form.cTextBox3.TextStr = "50";
+        form.Calibrate();
+        Assert.Equal(new[] { "320", "240", "160", "120", "4261.36364", "1.875", "1.875", "0" },
+            new[] { form.cTextBox12, form.cTextBox16, form.cTextBox13, form.cTextBox17, form.cTextBox9, form.cTextBox11, form.cTextBox10, form.cTextBox20 }.Select(box => box.TextStr));
+        Load("blank.png");
+        Accept(form.Calibrate);
+        Assert.Equal("标定失败，Mark点识别失败，图像名：图像1", message);
+        Assert.Equal("4261.36364", form.cTextBox9.TextStr);
+    }
 }
