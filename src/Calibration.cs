@@ -262,7 +262,7 @@ namespace ZenviNo
         {
             try
             {
-           
+                GETIMAGE();
                 return true;
                 }
             catch (Exception e)

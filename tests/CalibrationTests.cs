@@ -88,4 +88,19 @@ public class CalibrationTests
         Assert.Equal("标定失败，Mark点识别失败，图像名：图像1", message);
         Assert.Equal("4261.36364", form.cTextBox9.TextStr);
     }
+
+    [Fact]
+    public void RunningTheJobShowsTheLinkedImageOrReportsAMissingLink()
+    {
+        Load("image.png");
+        UI_Tool.M_instance.LoadImage(Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR") + "/image.png");
+        UI_Tool.M_instance.RunJob();
+        ListViewItem line = UI_Out.M_instance.Items.Cast<ListViewItem>().Last();
+        Assert.Equal(new object[] { "获取图像失败", Color.Red, null }, new object[] { line.Text, line.ForeColor, tool.h_image });
+        form.linkControls1.DroppedDown = true;
+        form.linkControls1.SelectedItem = "图像";
+        UI_Tool.M_instance.RunJob();
+        Assert.Same(Cthread.jobs[0].outputs["图像"], tool.h_image);
+        Assert.Same(tool.h_image, form.hWindow_Final1.HalconWindow.Image);
+    }
 }
