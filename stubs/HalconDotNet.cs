@@ -76,6 +76,7 @@ namespace HalconDotNet
         internal int XNum;
         internal List<double[]> Marks;
         internal Dictionary<int, List<double[]>> Observed = new Dictionary<int, List<double[]>>();
+        internal double[] Camera { get { return CamParam.Values.Skip(1).Select(Convert.ToDouble).ToArray(); } }
     }
 
     public static class HOperatorSet
@@ -181,7 +182,7 @@ namespace HalconDotNet
 
         private static double[] PoseOf(CalibModel model, List<double[]> marks)
         {
-            double[] camera = model.CamParam.Values.Skip(1).Select(Convert.ToDouble).ToArray();
+            double[] camera = model.Camera;
             double sensor = 0, plate = 0, x = 0, y = 0;
             for (int i = 0; i + 1 < marks.Count; i++)
             {
@@ -201,7 +202,7 @@ namespace HalconDotNet
         public static void CalibrateCameras(HTuple calibDataID, out HTuple error)
         {
             CalibModel model = Model(calibDataID);
-            double[] camera = model.CamParam.Values.Skip(1).Select(Convert.ToDouble).ToArray();
+            double[] camera = model.Camera;
             double squares = 0;
             foreach (List<double[]> marks in model.Observed.Values)
             {
