@@ -130,8 +130,8 @@ namespace ZenviNo
                     catch
                     {
                         UI_MessageBox.Instance.MessageBoxShow(string.Format("标定失败，Mark点识别失败，图像名：图像{0}", item.Key), TipType.Warm);
-                        // Any image whose marks cannot be found stops the whole calibration. The
-                        // calibration data handle is not cleared on this path.
+                        // Any image whose marks cannot be found stops the whole calibration.
+                        HOperatorSet.ClearCalibData(calibDataID);
                         return;
                     }
                     //得到标记的轮廓
@@ -242,7 +242,7 @@ namespace ZenviNo
                             // Three-channel images are converted to grey before the mark search.
                             // Other channel counts are kept as read.
                             try { pic.ReadImage(ImagePathArray[j]); HTuple number = pic.CountChannels(); if (number == 3)pic = pic.Rgb1ToGray(); }
-                            catch { return; }
+                            catch { continue; }
                             // Keys run from 1 in the order returned by Directory.GetFiles.
                             // Calibrationtool relies on these keys to number the poses.
                             D_images.Add((j + 1).ToString(), pic);
