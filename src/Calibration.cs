@@ -62,14 +62,12 @@ namespace ZenviNo
         {
             try
             {
-                object ImageEpHW = new object();
                 Cthread pCthread = GetJoeName();
                 if (UI_Calibrationl.Instance == null) { return; }
                 DataType Type = UI_Calibrationl.Instance.linkControls1.DataType;
-                ImageEpHW = pCthread.GeOutPutParamByName(Linkstring, Type);
                 // The cast throws if the linked output is not an HImage. The catch then reports
                 // the failure, and h_image keeps its previous value.
-                h_image = (HImage)ImageEpHW;
+                h_image = (HImage)pCthread.GeOutPutParamByName(Linkstring, Type);
                 if (UI_Calibrationl.Instance.Visible)
                 {
                     // Only jobs selected in the job view refresh the display, so images from other
@@ -211,7 +209,6 @@ namespace ZenviNo
                 dialog.Description = "请选择图像文件夹路径";
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    string LoadPath = dialog.SelectedPath;
                     //清空
                     D_images.Clear();
                     UI_Calibrationl.Instance.dataGridView1.Rows.Clear();
@@ -241,7 +238,7 @@ namespace ZenviNo
                             HImage pic = new HImage();
                             // Three-channel images are converted to grey before the mark search.
                             // Other channel counts are kept as read.
-                            try { pic.ReadImage(ImagePathArray[j]); HTuple number = pic.CountChannels(); if (number == 3)pic = pic.Rgb1ToGray(); }
+                            try { pic.ReadImage(ImagePathArray[j]); if (pic.CountChannels() == 3)pic = pic.Rgb1ToGray(); }
                             catch { continue; }
                             // Keys run from 1 in the order returned by Directory.GetFiles.
                             // Calibrationtool relies on these keys to number the poses.
