@@ -133,16 +133,14 @@ namespace ZenviNo
                         return;
                     }
                     //得到标记的轮廓
-                    HTuple xld_cord_x, xld_cord_y, xld_index, startPose;
-                    // The observed points come back as row and column tuples. They are passed to
-                    // GenCrossContourXld in that order.
-                    HOperatorSet.GetCalibDataObservPoints(calibDataID, 0, 0, Convert.ToInt16(item.Key) - 1, out xld_cord_x, out xld_cord_y, out xld_index, out startPose);
+                    HTuple rows, columns, indices, startPose;
+                    HOperatorSet.GetCalibDataObservPoints(calibDataID, 0, 0, Convert.ToInt16(item.Key) - 1, out rows, out columns, out indices, out startPose);
                     HObject Regions;
                     HOperatorSet.GetCalibDataObservContours(out Regions, calibDataID, "caltab", 0, 0, Convert.ToInt16(item.Key) - 1);
                     //生成十字标记
                     HObject cross;
                     // The angle 0.785398 is π/4, so each cross is drawn as an X of size 6.
-                    HOperatorSet.GenCrossContourXld(out cross, xld_cord_x, xld_cord_y, 6, 0.785398);
+                    HOperatorSet.GenCrossContourXld(out cross, rows, columns, 6, 0.785398);
                     UI_Calibrationl.Instance.hWindow_Final1.DispObj(Regions, "green");
                     UI_Calibrationl.Instance.hWindow_Final1.DispObj(cross, "yellow");
                     // The pause leaves each image and its overlay on screen for a moment before
