@@ -62,7 +62,7 @@ namespace ZenviNo
         {
             try
             {
-                Cthread pCthread = GetJoeName();
+                Cthread pCthread = GetJob();
                 if (UI_Calibrationl.Instance == null) { return; }
                 DataType Type = UI_Calibrationl.Instance.linkControls1.DataType;
                 // The cast throws if the linked output is not an HImage. The catch then reports

@@ -9,7 +9,7 @@ namespace ZenviNo
 
         public abstract bool ExeModule();
 
-        public Cthread GetJoeName()
+        public Cthread GetJob()
         {
             return job;
         }

@@ -23,7 +23,7 @@ namespace ZenviNo
             this.tool = tool;
             Text = "标定板标定";
             Size = new Size(1000, 700);
-            linkControls1 = new LinkControls(tool.GetJoeName(), DataType.HImage) { SelectedItem = tool.Linkstring };
+            linkControls1 = new LinkControls(tool.GetJob(), DataType.HImage) { SelectedItem = tool.Linkstring };
             linkControls1.SelectedIndexChanged += (sender, e) => tool.Linkstring = linkControls1.Text;
             dataGridView1.Columns.Add("number", "序号");
             dataGridView1.Columns.Add("name", "文件名");
