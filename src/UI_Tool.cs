@@ -20,6 +20,7 @@ namespace ZenviNo
             job.tools.ForEach(tool => node.Nodes.Add(tool.GetType().GetCustomAttribute<DisplayNameAttribute>().DisplayName).Tag = tool);
             jobView.ExpandAll();
             jobView.SelectedNode = jobView.Nodes[0];
+            jobView.BeforeSelect += (sender, e) => e.Cancel = e.Node.Parent != null;
             jobView.NodeMouseDoubleClick += (sender, e) => { if (e.Node.Tag is Calibration tool) new UI_Calibrationl(tool).Show(); };
             OpenFileDialog dialog = new OpenFileDialog { Filter = "图像|*.jpg;*.bmp;*.png;*.tif" };
             ToolStrip bar = new ToolStrip();

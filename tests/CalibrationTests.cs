@@ -16,7 +16,7 @@ public class CalibrationTests
     public CalibrationTests()
     {
         Cthread.jobs.Clear();
-        new UI_Tool();
+        new UI_Tool().Show();
         tool = (Calibration)Cthread.jobs[0].tools[0];
         form = new UI_Calibrationl(tool);
         form.Show();
@@ -99,6 +99,7 @@ public class CalibrationTests
         Assert.Equal(new object[] { "获取图像失败", Color.Red, null }, new object[] { line.Text, line.ForeColor, tool.h_image });
         form.linkControls1.DroppedDown = true;
         form.linkControls1.SelectedItem = "图像";
+        UI_Tool.M_instance.jobView.SelectedNode = UI_Tool.M_instance.jobView.Nodes[0].Nodes[0];
         UI_Tool.M_instance.RunJob();
         Assert.Same(Cthread.jobs[0].outputs["图像"], tool.h_image);
         Assert.Same(tool.h_image, form.hWindow_Final1.HalconWindow.Image);
