@@ -33,7 +33,7 @@ namespace ZenviNo
 
         private Cthread SelectedJob()
         {
-            return Cthread.FindJobByName((jobView.SelectedNode.Parent ?? jobView.SelectedNode).Text);
+            return Cthread.FindJobByName(jobView.SelectedNode.Text);
         }
 
         internal void LoadImage(string fileName)
